@@ -139,6 +139,9 @@ namespace Symmetry_You
         private void Image_Loaded(Stream stream)
         {
             BitmapImage image = new BitmapImage();
+            // The EXIF read or RotateStream has left the stream at its end, so it is rewound
+            // before the first decode too.
+            stream.Seek(0, SeekOrigin.Begin);
             image.SetSource(stream);
             _width = image.PixelWidth;
             _height = image.PixelHeight;            
