@@ -11,7 +11,6 @@ namespace ExifLib
 
     public class JpegInfo
     {
-        public string FileName;
         public int Width;
         public int Height;
         public ExifOrientation Orientation = ExifOrientation.Undefined;
@@ -27,7 +26,7 @@ namespace ExifLib
             MemoryStream buffer = new MemoryStream();
             FileStream.CopyTo(buffer);
             byte[] data = buffer.ToArray();
-            JpegInfo info = new JpegInfo { FileName = FileName };
+            JpegInfo info = new JpegInfo();
             using (SKCodec codec = SKCodec.Create(new SKMemoryStream(data)))
             {
                 info.Width = codec.Info.Width;

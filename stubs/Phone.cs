@@ -16,7 +16,7 @@ using Stubs;
 
 namespace Microsoft.Phone.Controls
 {
-    public enum PageOrientation { None, Portrait, Landscape, PortraitUp, PortraitDown, LandscapeLeft, LandscapeRight }
+    public enum PageOrientation { PortraitUp, PortraitDown, LandscapeLeft, LandscapeRight }
 
     public class OrientationChangedEventArgs : EventArgs
     {
@@ -25,8 +25,6 @@ namespace Microsoft.Phone.Controls
 
     public class PhoneApplicationPage : ContentControl
     {
-        internal Uri uri;
-
         public IApplicationBar ApplicationBar { get; set; }
 
         public NavigationService NavigationService { get; internal set; }
@@ -91,11 +89,10 @@ namespace Microsoft.Phone.Controls
                 .FirstOrDefault(t => t.Name == name && typeof(PhoneApplicationPage).IsAssignableFrom(t));
             if (type == null)
             {
-                NavigationFailed?.Invoke(this, new NavigationFailedEventArgs { Uri = source, Exception = new ArgumentException("No page " + parts[0]) });
+                NavigationFailed?.Invoke(this, new NavigationFailedEventArgs());
                 return false;
             }
             PhoneApplicationPage page = (PhoneApplicationPage)Activator.CreateInstance(type);
-            page.uri = source;
             page.NavigationService = new NavigationService(this);
             foreach (string pair in parts.Skip(1).SelectMany(q => q.Split('&')))
             {
@@ -125,7 +122,7 @@ namespace Microsoft.Phone.Controls
         {
             Content = page;
             Handset.Show("page: " + page.GetType().Name);
-            NavigationEventArgs e = new NavigationEventArgs(page, page.uri);
+            NavigationEventArgs e = new NavigationEventArgs();
             page.NavigatedTo(e);
             page.RaiseLoaded();
             Navigated?.Invoke(this, e);
@@ -266,10 +263,7 @@ namespace Microsoft.Phone.Shell
     {
         public ApplicationBarIconButton(Uri iconUri)
         {
-            IconUri = iconUri;
         }
-
-        public Uri IconUri { get; set; }
 
         public string Text { get; set; }
 
@@ -284,7 +278,7 @@ namespace Microsoft.Phone.Shell
 
 namespace Microsoft.Phone.Tasks
 {
-    public enum TaskResult { None, OK, Cancel }
+    public enum TaskResult { OK, Cancel }
 
     public class TaskEventArgs : EventArgs
     {

@@ -40,7 +40,7 @@ namespace System.Windows
         /// </summary>
         internal bool RaiseUnhandledException(Exception exception)
         {
-            ApplicationUnhandledExceptionEventArgs e = new ApplicationUnhandledExceptionEventArgs { ExceptionObject = exception };
+            ApplicationUnhandledExceptionEventArgs e = new ApplicationUnhandledExceptionEventArgs();
             UnhandledException?.Invoke(this, e);
             return e.Handled;
         }
@@ -48,8 +48,6 @@ namespace System.Windows
 
     public class ApplicationUnhandledExceptionEventArgs : EventArgs
     {
-        public Exception ExceptionObject { get; internal set; }
-
         public bool Handled { get; set; }
     }
 
@@ -65,9 +63,9 @@ namespace System.Windows
 
     public enum Visibility { Visible, Collapsed }
 
-    public enum HorizontalAlignment { Stretch, Left, Center, Right }
+    public enum HorizontalAlignment { Stretch, Center }
 
-    public enum VerticalAlignment { Stretch, Top, Center, Bottom }
+    public enum VerticalAlignment { Stretch, Center }
 
     public class UIElement
     {
@@ -120,7 +118,7 @@ namespace System.Windows
 
     public enum MessageBoxButton { OK, OKCancel }
 
-    public enum MessageBoxResult { None, OK, Cancel }
+    public enum MessageBoxResult { OK, Cancel }
 
     public static class MessageBox
     {
@@ -172,24 +170,10 @@ namespace System.Windows.Navigation
 {
     public class NavigationEventArgs : EventArgs
     {
-        public NavigationEventArgs(object content, Uri uri)
-        {
-            Content = content;
-            Uri = uri;
-        }
-
-        public object Content { get; }
-
-        public Uri Uri { get; }
     }
 
     public class NavigationFailedEventArgs : EventArgs
     {
-        public Uri Uri { get; internal set; }
-
-        public Exception Exception { get; internal set; }
-
-        public bool Handled { get; set; }
     }
 
     public class NavigationContext
