@@ -137,7 +137,7 @@ namespace Stubs
 
         public static void Tap(string name)
         {
-            UIElement element = Find(name);
+            UIElement element = Find<UIElement>(name);
             Input(element.RaiseTap);
         }
 
@@ -150,13 +150,13 @@ namespace Stubs
 
         public static void Drag(string name, double horizontalChange, double verticalChange)
         {
-            UIElement element = Find(name);
+            UIElement element = Find<UIElement>(name);
             Input(() => GestureService.GetGestureListener(element).Drag(element, horizontalChange, verticalChange));
         }
 
         public static void Pinch(string name, double totalAngleDelta, double distanceRatio)
         {
-            UIElement element = Find(name);
+            UIElement element = Find<UIElement>(name);
             Input(() => GestureService.GetGestureListener(element).Pinch(element, totalAngleDelta, distanceRatio));
         }
 
@@ -171,12 +171,12 @@ namespace Stubs
         /// </summary>
         public static string Describe(string name)
         {
-            return name + ": " + Describe(Page.FindName(name) ?? throw new ArgumentException("No element " + name));
+            return name + ": " + Describe(Find<object>(name));
         }
 
-        private static UIElement Find(string name)
+        private static T Find<T>(string name) where T : class
         {
-            return Page.FindName(name) as UIElement ?? throw new ArgumentException("No element " + name);
+            return Page.FindName(name) as T ?? throw new ArgumentException("No element " + name);
         }
 
         private static string Describe(object target)

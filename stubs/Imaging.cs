@@ -89,8 +89,7 @@ namespace System.Windows.Media.Imaging
     {
         public static void SaveJpeg(this WriteableBitmap bitmap, Stream targetStream, int targetWidth, int targetHeight, int orientation, int quality)
         {
-            using (SKBitmap source = Skia.From(bitmap))
-            using (SKBitmap scaled = source.Resize(Skia.Info(targetWidth, targetHeight), new SKSamplingOptions(SKFilterMode.Linear)))
+            using (SKBitmap scaled = Skia.Scaled(bitmap, targetWidth, targetHeight))
             {
                 scaled.Encode(targetStream, SKEncodedImageFormat.Jpeg, quality);
             }
@@ -110,6 +109,14 @@ namespace System.Windows.Media.Imaging
             Marshal.Copy(source.pixels, 0, bitmap.GetPixels(), source.pixels.Length);
             return bitmap;
         }
+
+        internal static SKBitmap Scaled(BitmapSource source, int width, int height)
+        {
+            using (SKBitmap bitmap = From(source))
+            {
+                return bitmap.Resize(Info(width, height), new SKSamplingOptions(SKFilterMode.Linear));
+            }
+        }
     }
 }
 
@@ -124,8 +131,7 @@ namespace Microsoft.Phone
         {
             BitmapImage image = new BitmapImage();
             image.SetSource(source);
-            using (SKBitmap bitmap = Skia.From(image))
-            using (SKBitmap scaled = bitmap.Resize(Skia.Info(maxPixelWidth, maxPixelHeight), new SKSamplingOptions(SKFilterMode.Linear)))
+            using (SKBitmap scaled = Skia.Scaled(image, maxPixelWidth, maxPixelHeight))
             {
                 return new WriteableBitmap(scaled);
             }
