@@ -176,8 +176,8 @@ namespace Symmetry_You
             scrollViewer1.VerticalAlignment = VerticalAlignment.Center;
             scrollViewer2.VerticalAlignment = VerticalAlignment.Center;
 
-            // Above 800 px, the transform centres use the displayed size. Otherwise they use the
-            // pixel size, which the 800 px scaling matches only when the height is exactly 800.
+            // The transform centres use the displayed size, as the image is always scaled to 800 px
+            // high.
             if (_height > 800)
             {
                 compositeTransform1.CenterX = image1.Width / 2;
@@ -186,10 +186,10 @@ namespace Symmetry_You
                 compositeTransform2.CenterY = image1.Height / 2;
             }
             else {
-                compositeTransform1.CenterX = _width / 2;
-                compositeTransform1.CenterY = _height / 2;
-                compositeTransform2.CenterX = _width / 2;
-                compositeTransform2.CenterY = _height / 2;
+                compositeTransform1.CenterX = image1.Width / 2;
+                compositeTransform1.CenterY = image1.Height / 2;
+                compositeTransform2.CenterX = image1.Width / 2;
+                compositeTransform2.CenterY = image1.Height / 2;
             }
 
             // The halves start pushed apart in opposite directions. A 600 px wide display moves
