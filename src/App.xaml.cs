@@ -18,7 +18,7 @@ namespace Symmetry_You
         /// <summary>
         /// The name of the picked picture, set together with _stream.
         /// </summary>
-        public static string _string;
+        public static string _fileName;
 
         /// <summary>
         /// Count of trial uses, loaded from and saved to the "Trial" setting by MainPage; at 10 or

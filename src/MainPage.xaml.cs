@@ -123,7 +123,7 @@ namespace Symmetry_You
                 // ViewPage picks the image up from these statics, so they must be set before
                 // navigating.
                 App._stream = e.ChosenPhoto;
-                App._string = e.OriginalFileName;
+                App._fileName = e.OriginalFileName;
 
                 // Hides the tiles while the editor opens; PhoneApplicationPage_Loaded shows them
                 // again when this page comes back.
@@ -150,7 +150,7 @@ namespace Symmetry_You
                    // http://developer.nokia.com/Community/Discussion/showthread.php/223815-GetPictureFromToken-url-parameter-protocol-issue?p=623222#
                     App._stream = m.GetPictureFromToken(NavigationContext.QueryString["token"]).GetImage();
                     // The picture is looked up a second time here just to read its name.
-                    App._string = m.GetPictureFromToken(NavigationContext.QueryString["token"]).Name;
+                    App._fileName = m.GetPictureFromToken(NavigationContext.QueryString["token"]).Name;
                     LayoutRoot.Visibility = Visibility.Collapsed;
                     Dispatcher.BeginInvoke(() =>
                     {
@@ -163,7 +163,7 @@ namespace Symmetry_You
                 else if (NavigationContext.QueryString.ContainsKey("FileId"))
                 {
                     App._stream = m.GetPictureFromToken(NavigationContext.QueryString["FileId"]).GetImage();
-                    App._string = m.GetPictureFromToken(NavigationContext.QueryString["FileId"]).Name;
+                    App._fileName = m.GetPictureFromToken(NavigationContext.QueryString["FileId"]).Name;
                     LayoutRoot.Visibility = Visibility.Collapsed;
                     Dispatcher.BeginInvoke(() =>
                     {

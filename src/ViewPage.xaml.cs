@@ -33,7 +33,7 @@ namespace Symmetry_You
         public ViewPage()
         {
             InitializeComponent();
-            JpegInfo _jpegInfo = ExifReader.ReadJpeg(App._stream, App._string);
+            JpegInfo _jpegInfo = ExifReader.ReadJpeg(App._stream, App._fileName);
 
             _width = _jpegInfo.Width;
             _height = _jpegInfo.Height;
