@@ -21,7 +21,7 @@ namespace Symmetry_You
 
         private string _page = "Portrait";
 
-        private double _initialAngel1, _initialAngel2;
+        private double _initialAngle1, _initialAngle2;
         private double _initialScale1, _initialScale2;
 
         private PlaneProjection _planeProjection1 = new PlaneProjection();
@@ -294,16 +294,16 @@ namespace Symmetry_You
             // The rotation is mirrored between the halves while the scale is shared.
             // TotalAngleDelta and DistanceRatio are totals since the pinch started, so they are
             // applied to the values captured in PinchStarted.
-            compositeTransform1.Rotation = _initialAngel1 + e.TotalAngleDelta;
-            compositeTransform2.Rotation = _initialAngel2 - e.TotalAngleDelta;
+            compositeTransform1.Rotation = _initialAngle1 + e.TotalAngleDelta;
+            compositeTransform2.Rotation = _initialAngle2 - e.TotalAngleDelta;
             compositeTransform1.ScaleX = compositeTransform1.ScaleY = _initialScale1 * e.DistanceRatio;
             compositeTransform2.ScaleX = compositeTransform2.ScaleY = _initialScale2 * e.DistanceRatio;
         }
 
         private void GestureListener_PinchDelta2(object sender, PinchGestureEventArgs e)
         {
-            compositeTransform1.Rotation = _initialAngel1 - e.TotalAngleDelta;
-            compositeTransform2.Rotation = _initialAngel2 + e.TotalAngleDelta;
+            compositeTransform1.Rotation = _initialAngle1 - e.TotalAngleDelta;
+            compositeTransform2.Rotation = _initialAngle2 + e.TotalAngleDelta;
             compositeTransform1.ScaleX = compositeTransform1.ScaleY = _initialScale1 * e.DistanceRatio;
             compositeTransform2.ScaleX = compositeTransform2.ScaleY = _initialScale2 * e.DistanceRatio;
         }
@@ -314,8 +314,8 @@ namespace Symmetry_You
         /// </summary>
         private void GestureListener_PinchStarted(object sender, PinchStartedGestureEventArgs e)
         {
-            _initialAngel1 = compositeTransform1.Rotation;
-            _initialAngel2 = compositeTransform2.Rotation;
+            _initialAngle1 = compositeTransform1.Rotation;
+            _initialAngle2 = compositeTransform2.Rotation;
             _initialScale1 = compositeTransform1.ScaleX;
             _initialScale2 = compositeTransform2.ScaleX;
         }
