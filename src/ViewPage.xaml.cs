@@ -59,14 +59,14 @@ namespace Symmetry_You
             Dispatcher.BeginInvoke(() => Image_Loaded(App._stream));
 
 
-            ApplicationBarIconButton button0 = new ApplicationBarIconButton(new Uri("images/appbar.switch.rest.png", UriKind.Relative));
-            button0.Text = AppResources.buttonSwitch;
-            button0.Click += buttonSwitch_Click;
-            ApplicationBar.Buttons.Add(button0);
-            ApplicationBarIconButton button1 = new ApplicationBarIconButton(new Uri("images/appbar.save.rest.png", UriKind.Relative));
-            button1.Text = AppResources.buttonSave;
-            button1.Click += buttonSave_Click;
-            ApplicationBar.Buttons.Add(button1);
+            ApplicationBarIconButton appBarSwitchButton = new ApplicationBarIconButton(new Uri("images/appbar.switch.rest.png", UriKind.Relative));
+            appBarSwitchButton.Text = AppResources.buttonSwitch;
+            appBarSwitchButton.Click += buttonSwitch_Click;
+            ApplicationBar.Buttons.Add(appBarSwitchButton);
+            ApplicationBarIconButton appBarSaveButton = new ApplicationBarIconButton(new Uri("images/appbar.save.rest.png", UriKind.Relative));
+            appBarSaveButton.Text = AppResources.buttonSave;
+            appBarSaveButton.Click += buttonSave_Click;
+            ApplicationBar.Buttons.Add(appBarSaveButton);
         }
 
         private Stream RotateStream(Stream stream, int angle)
