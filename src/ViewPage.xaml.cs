@@ -33,13 +33,13 @@ namespace Symmetry_You
         public ViewPage()
         {
             InitializeComponent();
-            JpegInfo _jpegInfo = ExifReader.ReadJpeg(App._stream, App._fileName);
+            JpegInfo jpegInfo = ExifReader.ReadJpeg(App._stream, App._fileName);
 
-            _width = _jpegInfo.Width;
-            _height = _jpegInfo.Height;
-            _orientation = _jpegInfo.Orientation;
+            _width = jpegInfo.Width;
+            _height = jpegInfo.Height;
+            _orientation = jpegInfo.Orientation;
 
-            switch (_jpegInfo.Orientation)
+            switch (jpegInfo.Orientation)
             {
                 case ExifOrientation.Undefined: _angle = 0; break;
                 case ExifOrientation.TopLeft: _angle = 0; break;
@@ -146,20 +146,19 @@ namespace Symmetry_You
             _width = image.PixelWidth;
             _height = image.PixelHeight;            
 
-            double _resize = 1d;
             // Scales the image so its height becomes 800 px. A 1200x1600 photo gets 0.5 and is
             // shown at 600x800. Images shorter than 800 px are enlarged.
-            _resize = (double)800 / (double)image.PixelHeight;
+            double resize = 800d / image.PixelHeight;
 
-            image1.Width = (int)(image.PixelWidth * _resize);
-            image1.Height = (int)(image.PixelHeight * _resize);
-            image2.Width = (int)(image.PixelWidth * _resize);
-            image2.Height = (int)(image.PixelHeight * _resize);
+            image1.Width = (int)(image.PixelWidth * resize);
+            image1.Height = (int)(image.PixelHeight * resize);
+            image2.Width = (int)(image.PixelWidth * resize);
+            image2.Height = (int)(image.PixelHeight * resize);
 
             // SetSource consumed the stream, so it is rewound before the second decode.
             stream.Seek(0, SeekOrigin.Begin);
             
-            image1.Source = PictureDecoder.DecodeJpeg(stream, (int)(image.PixelWidth * _resize), (int)(image.PixelHeight * _resize));
+            image1.Source = PictureDecoder.DecodeJpeg(stream, (int)(image.PixelWidth * resize), (int)(image.PixelHeight * resize));
             // Both halves share one decoded bitmap; the mirror image comes only from the
             // projection.
             image2.Source = image1.Source;
