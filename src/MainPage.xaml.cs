@@ -140,7 +140,7 @@ namespace Symmetry_You
         protected override void OnNavigatedTo(System.Windows.Navigation.NavigationEventArgs e)
         {
             // The library is disposed in the finally block whether or not a picture is loaded.
-            MediaLibrary m = new MediaLibrary();
+            MediaLibrary library = new MediaLibrary();
             try
             {
                 // A "token" or "FileId" in the query means the app was opened from the Photos hub
@@ -148,9 +148,9 @@ namespace Symmetry_You
                 if (NavigationContext.QueryString.ContainsKey("token"))
                 {  // 按3.0Beta使用新型设备的Library
                    // http://developer.nokia.com/Community/Discussion/showthread.php/223815-GetPictureFromToken-url-parameter-protocol-issue?p=623222#
-                    App._stream = m.GetPictureFromToken(NavigationContext.QueryString["token"]).GetImage();
+                    App._stream = library.GetPictureFromToken(NavigationContext.QueryString["token"]).GetImage();
                     // The picture is looked up a second time here just to read its name.
-                    App._fileName = m.GetPictureFromToken(NavigationContext.QueryString["token"]).Name;
+                    App._fileName = library.GetPictureFromToken(NavigationContext.QueryString["token"]).Name;
                     LayoutRoot.Visibility = Visibility.Collapsed;
                     Dispatcher.BeginInvoke(() =>
                     {
@@ -162,8 +162,8 @@ namespace Symmetry_You
                 }
                 else if (NavigationContext.QueryString.ContainsKey("FileId"))
                 {
-                    App._stream = m.GetPictureFromToken(NavigationContext.QueryString["FileId"]).GetImage();
-                    App._fileName = m.GetPictureFromToken(NavigationContext.QueryString["FileId"]).Name;
+                    App._stream = library.GetPictureFromToken(NavigationContext.QueryString["FileId"]).GetImage();
+                    App._fileName = library.GetPictureFromToken(NavigationContext.QueryString["FileId"]).Name;
                     LayoutRoot.Visibility = Visibility.Collapsed;
                     Dispatcher.BeginInvoke(() =>
                     {
@@ -174,9 +174,9 @@ namespace Symmetry_You
             }
             finally
             {
-                if (m != null)
+                if (library != null)
                 {
-                    m.Dispose();
+                    library.Dispose();
                     // http://library.veriscript.com/?typename=VeriScan.Training.Slidetemplate&docId=100004A034
                     // Avoid Memory Leaks in Windows Phone 7 Apps (2/11)
                     // Your application needs to "clean up" any objects or resources that implement this interface when the view of these object / resources need to be released
