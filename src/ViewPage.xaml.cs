@@ -19,7 +19,7 @@ namespace Symmetry_You
         private int _height;
         private int _angle;
 
-        private string _page = "Portrait";
+        private string _pageOrientation = "Portrait";
 
         private double _initialAngle1, _initialAngle2;
         private double _initialScale1, _initialScale2;
@@ -250,16 +250,17 @@ namespace Symmetry_You
 
             IsolatedStorageFileStream iso = file.CreateFile("Screenshot");
 
-            WriteableBitmap jpeg = new WriteableBitmap(this, null);
+            WriteableBitmap screenshot = new WriteableBitmap(this, null);
 
-            switch (_page)
+            switch (_pageOrientation)
             {
                 case "Portrait":
-                    // The output size follows _page, which only OrientationChanged updates.
-                    jpeg.SaveJpeg(iso, 480, 800, 0, 100);                    
+                    // The output size follows _pageOrientation, which only OrientationChanged
+                    // updates.
+                    screenshot.SaveJpeg(iso, 480, 800, 0, 100);                    
                     break;
                 case "Landscape":
-                    jpeg.SaveJpeg(iso, 800, 480, 0, 100);                    
+                    screenshot.SaveJpeg(iso, 800, 480, 0, 100);                    
                     break;
             }
 
@@ -275,7 +276,7 @@ namespace Symmetry_You
 
             MessageBox.Show(AppResources.Message4, AppResources.Success, MessageBoxButton.OK);
 
-            jpeg = null;
+            screenshot = null;
 
             library.Dispose();
             library = null;
@@ -321,14 +322,14 @@ namespace Symmetry_You
 
         private void PhoneApplicationPage_OrientationChanged(object sender, OrientationChangedEventArgs e)
         {
-            // Any other orientation value leaves _page unchanged.
+            // Any other orientation value leaves _pageOrientation unchanged.
             if (e.Orientation == PageOrientation.LandscapeLeft || e.Orientation == PageOrientation.LandscapeRight)
             {
-                _page = "Landscape";
+                _pageOrientation = "Landscape";
             }
             else if (e.Orientation == PageOrientation.PortraitUp || e.Orientation == PageOrientation.PortraitDown)
             {
-                _page = "Portrait";
+                _pageOrientation = "Portrait";
             }
         }
     }
